@@ -80,12 +80,12 @@ namespace Animation
 			
 			InitializeComponent();
 
-			License.License.CompanyName = Application.CompanyName;
-			License.License.ProductName = Application.ProductName;
+			global::License.License.CompanyName = Application.CompanyName;
+			global::License.License.ProductName = Application.ProductName;
 
-			License.License.Key1 = 28;
-			License.License.Key2 = 29;
-			License.License.Key3 = 30;
+			global::License.License.Key1 = 28;
+			global::License.License.Key2 = 29;
+			global::License.License.Key3 = 30;
 
 			RegNow regNow = new RegNow();
 			// The purchase link is replaced only when RegNow supplies a non-empty address.
@@ -810,7 +810,7 @@ namespace Animation
 			int first = int.Parse(txtFirstAviFrame.Text) - 1;
 			int last = int.Parse(txtLastAviFrame.Text) - 1;
 			cannyPlayer = new AviCanny(stream, recordStream, first, last, pbxMovie, lblFrameIndex, lowThresh, highThresh,
-				sigma, License.License.CheckLicense());
+				sigma, global::License.License.CheckLicense());
 			cannyPlayer.Stopped += new System.EventHandler(this.player_Stopped);
 			cannyPlayer.Start();
 			SetButtonsState();
@@ -827,7 +827,7 @@ namespace Animation
 			int first = int.Parse(txtFirstSwfFrame.Text) - 1;
 			int last = int.Parse(txtLastSwfFrame.Text) - 1;
 			cannyPlayer = new AviCanny(stream, tempFiles, first, last, pbxMovie, lblFrameIndex, lowThresh, highThresh,
-				sigma, License.License.CheckLicense());
+				sigma, global::License.License.CheckLicense());
 			cannyPlayer.Stopped += new System.EventHandler(this.player_Stopped);
 			cannyPlayer.Start();
 			SetButtonsState();
