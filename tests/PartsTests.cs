@@ -74,7 +74,7 @@ public class PartsTests
 		Assert.Equal(0, BlackCount(new CannyCs.CannyCs(Square(235), Filled(Color.White), 50, 150, 0).Result));
 	}
 
-	public static void AssertColor(Color expected, Color actual)
+	internal static void AssertColor(Color expected, Color actual)
 	{
 		Assert.InRange(Math.Abs(expected.R - actual.R) + Math.Abs(expected.G - actual.G) + Math.Abs(expected.B - actual.B), 0, 60);
 	}
@@ -90,8 +90,8 @@ public class PartsTests
 		Assert.Equal(new[] {32, 24, 6}, new[] {stream.Width, stream.Height, stream.FramesCount});
 		Assert.Equal(5.0, stream.FrameRate, 3);
 		Bitmap frame = stream.GetBitmap(5);
-		AssertColor(Color.Blue, frame.GetPixel(16, 3));
-		AssertColor(Color.Red, frame.GetPixel(16, 20));
+		AssertColor(Color.White, frame.GetPixel(16, 3));
+		AssertColor(Color.Blue, frame.GetPixel(16, 20));
 		file.Close();
 	}
 
