@@ -100,22 +100,25 @@ public class PartsTests
 	[InlineData(false)]
 	public void AviFileOpensWhatItWrote(bool compress)
 	{
+		AviFile input = new AviFile("data/raw.avi");
+		input.Open();
+		Bitmap upright = input.GetStream().GetBitmap(0), flipped = input.GetStream().GetBitmap(0);
+		flipped.RotateFlip(RotateFlipType.RotateNoneFlipY);
 		string name = Path.GetTempFileName();
 		AviFile file = new AviFile(name);
 		file.Create();
-		AviStream stream = file.AddStream(compress, 12.5, 0, 40, 40, PixelFormat.Format32bppArgb);
-		stream.AddFrame(Filled(Color.Green));
-		stream.AddFrame(Square(0));
+		AviStream stream = file.AddStream(compress, 12.5, 0, 32, 24, PixelFormat.Format32bppArgb);
+		stream.AddFrame(upright);
+		stream.AddFrame(flipped);
 		file.Close();
 
 		file = new AviFile(name);
 		file.Open();
 		stream = file.GetStream();
-		Assert.Equal(new[] {40, 40, 2}, new[] {stream.Width, stream.Height, stream.FramesCount});
+		Assert.Equal(new[] {32, 24, 2}, new[] {stream.Width, stream.Height, stream.FramesCount});
 		Assert.Equal(12.5, stream.FrameRate, 3);
-		AssertColor(Color.FromArgb(0, 128, 0), stream.GetBitmap(0).GetPixel(20, 20));
-		AssertColor(Color.White, stream.GetBitmap(1).GetPixel(2, 2));
-		AssertColor(Color.Black, stream.GetBitmap(1).GetPixel(20, 20));
+		AssertColor(Color.White, stream.GetBitmap(0).GetPixel(16, 3));
+		AssertColor(Color.Blue, stream.GetBitmap(1).GetPixel(16, 3));
 		file.Close();
 	}
 

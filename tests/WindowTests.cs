@@ -150,9 +150,12 @@ public class WindowTests : IDisposable
 	public void PlayMovieShowsTheFramesAsTheyAreToTheEnd()
 	{
 		Open();
+		Stopwatch clock = Stopwatch.StartNew();
 		Call("btnPlayMovie_Click");
 		Assert.Equal(new[] {"btnAviOut", "btnStop", "btnSwfOut"}, EnabledButtons());
 		PumpToStopped();
+		// 6 frames at 5 a second: the last is shown a second after the first.
+		Assert.True(clock.Elapsed.TotalSeconds >= 1);
 		Assert.Equal("6", Text("lblFrameIndex"));
 		Assert.Equal(100, Control<ProgressBar>("prbFrameIndex").Value);
 		PartsTests.AssertColor(Color.Blue, ((Bitmap)Control<PictureBox>("pbxMovie").Image).GetPixel(16, 20));
