@@ -16,7 +16,6 @@ namespace Video
 		private string fileName;
 		private FileStream file;
 		private AviStream stream;
-		private bool writing;
 		private int streams;
 
 		// The headers that are written take 224 bytes: RIFF, hdrl (avih, strl with strh and strf)
@@ -95,7 +94,6 @@ namespace Video
 		public void Create()
 		{
 			file = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
-			writing = true;
 		}
 
 		/// <summary>
@@ -172,7 +170,7 @@ namespace Video
 			lock(this)
 			{
 				if(file == null) return;
-				if(writing)
+				if(file.CanWrite)
 				{
 					file.Position = Math.Max(file.Length, HeadersSize);
 					Write(Fourcc("idx1"), 16 * stream.FramesCount);
