@@ -111,6 +111,12 @@ public class WindowTests : IDisposable
 		return window.Controls.OfType<Button>().Where(b => b.Enabled).Select(b => b.Name).OrderBy(n => n).ToArray();
 	}
 
+	// Whether File > Open, Play > Movie and Play > Animation can be chosen.
+	bool[] OpenAndPlayItems()
+	{
+		return new[] {"menuItem2", "menuItem5", "menuItem6"}.Select(name => Control<MenuItem>(name).Enabled).ToArray();
+	}
+
 	static AviStream Read(string name)
 	{
 		AviFile file = new AviFile(name);
@@ -135,6 +141,7 @@ public class WindowTests : IDisposable
 	{
 		Assert.Equal(new[] {"File", "Play", "License", "Help"}, window.Menu.MenuItems.Cast<MenuItem>().Select(m => m.Text));
 		Assert.Equal(new[] {"btnOpenFile"}, EnabledButtons());
+		Assert.Equal(new[] {true, false, false}, OpenAndPlayItems());
 	}
 
 	[Fact]
@@ -153,7 +160,9 @@ public class WindowTests : IDisposable
 		Stopwatch clock = Stopwatch.StartNew();
 		Call("btnPlayMovie_Click");
 		Assert.Equal(new[] {"btnAviOut", "btnStop", "btnSwfOut"}, EnabledButtons());
+		Assert.Equal(new[] {false, false, false}, OpenAndPlayItems());
 		PumpToStopped();
+		Assert.Equal(new[] {true, true, true}, OpenAndPlayItems());
 		// 6 frames at 5 a second: the last is shown a second after the first.
 		Assert.True(clock.Elapsed.TotalSeconds >= 1);
 		Assert.Equal("6", Text("lblFrameIndex"));
@@ -196,15 +205,28 @@ public class WindowTests : IDisposable
 	}
 
 	[Fact]
-	public void TheInputIsRefusedAsAviOutput()
+	public void TheInputIsNeverTakenAsAviOutput()
 	{
-		Open();
-		string said = null;
-		Answer(box => said = Said(box));
+		// Opening the AVI output unsets it.
 		SetOutput("saveAviFileDialog", input);
-		Assert.Contains("Input and output files can not be the same", said);
+		Open();
 		Assert.Equal("Not Set", Text("lblAviOut"));
-		Assert.DoesNotContain("btnRecordAvi", EnabledButtons());
+		// Choosing the input is refused, the dialog stays open and the output set before stays.
+		string output = SetOutput("saveAviFileDialog", Path.GetTempFileName() + ".avi");
+		string said = null;
+		CancelEventArgs refused = new CancelEventArgs();
+		// Mono's dialog keeps the refused name when it is cancelled next.
+		Answer(dialog =>
+		{
+			Answer(box => said = Said(box));
+			Control<SaveFileDialog>("saveAviFileDialog").FileName = input;
+			Call("saveAviFileDialog_FileOk", refused);
+		});
+		Call("btnAviOut_Click");
+		Assert.Contains("Input and output files can not be the same", said);
+		Assert.True(refused.Cancel);
+		Assert.Equal(output, Control<SaveFileDialog>("saveAviFileDialog").FileName);
+		Assert.Contains("btnRecordAvi", EnabledButtons());
 	}
 
 	[Fact]

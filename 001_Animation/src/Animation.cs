@@ -632,6 +632,8 @@ namespace Animation
 			stream = inFile.GetStream();
 			txtLastAviFrame.Text = stream.FramesCount.ToString() + 1;
 			txtLastSwfFrame.Text = System.Math.Min(200, stream.FramesCount).ToString() + 1;
+			// An AVI output that is now the input is unset, so recording can not write over it.
+			if(openFileDialog.FileName == saveAviFileDialog.FileName) lblAviOut.Text = "Not Set";
 			// The longer side is fitted to 500 pixels and the aspect ratio is kept with integer
 			// maths. For example, 640x480 gives 500x375.
 			if(stream.Width > stream.Height)
@@ -689,6 +691,10 @@ namespace Animation
 				btnRecordAvi.Enabled = false;
 				btnRecordSwf.Enabled = false;
 			}
+			// The File > Open and Play menu items follow their buttons.
+			menuItem2.Enabled = btnOpenFile.Enabled;
+			menuItem5.Enabled = btnPlayMovie.Enabled;
+			menuItem6.Enabled = btnPlayAnimation.Enabled;
 		}
 
 		private void btnPlayAnimation_Click(object sender, System.EventArgs e)
@@ -767,7 +773,9 @@ namespace Animation
 
 		private void btnAviOut_Click(object sender, System.EventArgs e)
 		{
-			saveAviFileDialog.ShowDialog();
+			// A cancelled dialog keeps the output set before, also after it refused the input.
+			string fileName = saveAviFileDialog.FileName;
+			if(saveAviFileDialog.ShowDialog() != DialogResult.OK) saveAviFileDialog.FileName = fileName;
 			SetButtonsState();
 		}
 
@@ -779,11 +787,12 @@ namespace Animation
 
 		private void saveAviFileDialog_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			// Writing over the input is refused. The label keeps its old text, so the record
-			// button state does not change.
+			// Writing over the input is refused and the dialog stays open. The label keeps its old
+			// text, so the record button state does not change.
 			if(saveAviFileDialog.FileName == openFileDialog.FileName)
 			{
 				MessageBox.Show("Input and output files can not be the same");
+				e.Cancel = true;
 				return;
 			}
 			// The label shows only the part after the last backslash.
