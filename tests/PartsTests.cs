@@ -33,13 +33,18 @@ public class PartsTests
 		return bitmap.GetPixel(x, y).ToArgb() == Color.Black.ToArgb();
 	}
 
-	static int BlackCount(Bitmap bitmap)
+	internal static int Count(Bitmap bitmap, Func<Color, bool> which)
 	{
 		int count = 0;
 		for(int y = 0; y < bitmap.Height; y++)
 			for(int x = 0; x < bitmap.Width; x++)
-				if(Black(bitmap, x, y)) count++;
+				if(which(bitmap.GetPixel(x, y))) count++;
 		return count;
+	}
+
+	static int BlackCount(Bitmap bitmap)
+	{
+		return Count(bitmap, c => c.ToArgb() == Color.Black.ToArgb());
 	}
 
 	[Fact]

@@ -124,15 +124,6 @@ public class WindowTests : IDisposable
 		return file.GetStream();
 	}
 
-	static int Count(Bitmap bitmap, Func<Color, bool> which)
-	{
-		int count = 0;
-		for(int y = 0; y < bitmap.Height; y++)
-			for(int x = 0; x < bitmap.Width; x++)
-				if(which(bitmap.GetPixel(x, y))) count++;
-		return count;
-	}
-
 	static bool Dark(Color c) {return c.R + c.G + c.B < 200;}
 	static bool Red(Color c) {return (c.R > 150) && (c.G < 100) && (c.B < 100);}
 
@@ -184,8 +175,8 @@ public class WindowTests : IDisposable
 		PumpToStopped();
 		Bitmap shown = (Bitmap)Control<PictureBox>("pbxMovie").Image;
 		// Black along the line between white and blue, white elsewhere.
-		Assert.Equal(32, Count(shown, c => c.ToArgb() == Color.Black.ToArgb()));
-		Assert.Equal(32 * 23, Count(shown, c => c.ToArgb() == Color.White.ToArgb()));
+		Assert.Equal(32, PartsTests.Count(shown, c => c.ToArgb() == Color.Black.ToArgb()));
+		Assert.Equal(32 * 23, PartsTests.Count(shown, c => c.ToArgb() == Color.White.ToArgb()));
 	}
 
 	[Fact]
@@ -244,8 +235,8 @@ public class WindowTests : IDisposable
 		for(int i = 0; i < 3; i++)
 		{
 			Bitmap frame = stream.GetBitmap(i);
-			Assert.InRange(Count(frame, Dark), 10, 100);
-			Assert.True(Count(frame, Red) > 0, "UNREGISTERED");
+			Assert.InRange(PartsTests.Count(frame, Dark), 10, 100);
+			Assert.True(PartsTests.Count(frame, Red) > 0, "UNREGISTERED");
 			PartsTests.AssertColor(Color.White, frame.GetPixel(30, 22));
 		}
 	}
