@@ -708,9 +708,9 @@ namespace Animation
 			// Trackbar positions map linearly onto the filter range. With the default slider value
 			// 30 of 50, highThresh is 30/50*150 = 90 and lowThresh is 0.2*90 = 18. The sigma
 			// default of 20 of 50 gives 20/50*7 = 2.8.
-			float highThresh = (float)trbHighThresh.Value / (float)trbHighThresh.Maximum * maxThresh;
+			float highThresh = (float)trbHighThresh.Value / trbHighThresh.Maximum * maxThresh;
 			float lowThresh = lowHighRatio * highThresh;
-			float sigma = (float)trbSigma.Value / (float)trbSigma.Maximum * maxSigma;
+			float sigma = (float)trbSigma.Value / trbSigma.Maximum * maxSigma;
 			cannyPlayer = new AviCanny(stream, pbxMovie, lblFrameIndex, lowThresh, highThresh, sigma);
 			cannyPlayer.Stopped += new System.EventHandler(this.player_Stopped);
 			cannyPlayer.Start();
@@ -723,8 +723,7 @@ namespace Animation
 			// them. Only the high threshold and sigma are updated here.
 			if(cannyPlayer!=null)
 			{
-				float highThresh = (float)trbHighThresh.Value / (float)trbHighThresh.Maximum * maxThresh;
-				cannyPlayer.highThresh = highThresh;
+				cannyPlayer.highThresh = (float)trbHighThresh.Value / trbHighThresh.Maximum * maxThresh;
 			}
 		}
 
@@ -732,8 +731,7 @@ namespace Animation
 		{
 			if(cannyPlayer!=null)
 			{
-				float sigma = (float)trbSigma.Value / (float)trbSigma.Maximum * maxSigma;
-				cannyPlayer.sigma = sigma;
+				cannyPlayer.sigma = (float)trbSigma.Value / trbSigma.Maximum * maxSigma;
 			}
 		}
 
@@ -812,9 +810,9 @@ namespace Animation
 			outFile.Create();
 			recordStream = outFile.AddStream(true, stream.FrameRate, stream.FrameSize,
 				stream.Width, stream.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-			float highThresh = (float)trbHighThresh.Value / (float)trbHighThresh.Maximum * maxThresh;
+			float highThresh = (float)trbHighThresh.Value / trbHighThresh.Maximum * maxThresh;
 			float lowThresh = lowHighRatio * highThresh;
-			float sigma = (float)trbSigma.Value / (float)trbSigma.Maximum * maxSigma;
+			float sigma = (float)trbSigma.Value / trbSigma.Maximum * maxSigma;
 			// The text boxes are 1-based; AviCanny takes zero-based frame indexes.
 			int first = int.Parse(txtFirstAviFrame.Text) - 1;
 			int last = int.Parse(txtLastAviFrame.Text) - 1;
@@ -830,9 +828,9 @@ namespace Animation
 			// GetTempFileName creates an empty temp file and returns its path. Here the non-empty
 			// path also marks a pending SWF conversion for player_Stopped.
 			tempFiles = Path.GetTempFileName();
-			float highThresh = (float)trbHighThresh.Value / (float)trbHighThresh.Maximum * maxThresh;
+			float highThresh = (float)trbHighThresh.Value / trbHighThresh.Maximum * maxThresh;
 			float lowThresh = lowHighRatio * highThresh;
-			float sigma = (float)trbSigma.Value / (float)trbSigma.Maximum * maxSigma;
+			float sigma = (float)trbSigma.Value / trbSigma.Maximum * maxSigma;
 			int first = int.Parse(txtFirstSwfFrame.Text) - 1;
 			int last = int.Parse(txtLastSwfFrame.Text) - 1;
 			cannyPlayer = new AviCanny(stream, tempFiles, first, last, pbxMovie, lblFrameIndex, lowThresh, highThresh,

@@ -20,7 +20,7 @@ namespace CannyCs
             // ReadWrite lets the native edits reach the bitmap at UnlockBits. In 24bpp each row is
             // padded to a multiple of four bytes: width 10 gives 30 bytes, stride 32.
             BitmapData bitmapData = myBitmap.LockBits(new Rectangle(0, 0, myBitmap.Width, myBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            int a = Canny(bitmapData.Scan0.ToPointer(), bitmapData.Width, bitmapData.Height, bitmapData.Stride, lowThresh, highThresh, sigma);
+            Canny(bitmapData.Scan0.ToPointer(), bitmapData.Width, bitmapData.Height, bitmapData.Stride, lowThresh, highThresh, sigma);
             myBitmap.UnlockBits(bitmapData);
             // Result is myBitmap itself, edited in place, not a copy.
             Result = myBitmap;
@@ -32,7 +32,7 @@ namespace CannyCs
             BitmapData bitmapDataPrev = myBitmapPrev.LockBits(new System.Drawing.Rectangle(0, 0, myBitmapPrev.Width, myBitmapPrev.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             // The native call gets only the current frame's width, height and stride, so
             // myBitmapPrev must have the same size to be read with them.
-            int a = CannyMove(bitmapData.Scan0.ToPointer(), bitmapDataPrev.Scan0.ToPointer(), bitmapData.Width, bitmapData.Height, bitmapData.Stride, lowThresh, highThresh, sigma);
+            CannyMove(bitmapData.Scan0.ToPointer(), bitmapDataPrev.Scan0.ToPointer(), bitmapData.Width, bitmapData.Height, bitmapData.Stride, lowThresh, highThresh, sigma);
             myBitmap.UnlockBits(bitmapData);
             myBitmapPrev.UnlockBits(bitmapDataPrev);
             Result = myBitmap;
