@@ -114,7 +114,7 @@ public class WindowTests : IDisposable
 	// Whether File > Open, Play > Movie and Play > Animation can be chosen.
 	bool[] OpenAndPlayItems()
 	{
-		return new[] {"menuItem2", "menuItem5", "menuItem6"}.Select(name => Control<MenuItem>(name).Enabled).ToArray();
+		return new[] {"mnuOpen", "mnuPlayMovie", "mnuPlayAnimation"}.Select(name => Control<MenuItem>(name).Enabled).ToArray();
 	}
 
 	static AviStream Read(string name)
@@ -291,7 +291,7 @@ public class WindowTests : IDisposable
 	[Fact]
 	public void BuyLicenseAndExamplesShowTheirAddressWhereNoBrowserOpensIt()
 	{
-		foreach(string item in new[] {"menuItem11_Click", "menuItem15_Click"})
+		foreach(string item in new[] {"mnuBuyLicense_Click", "mnuExamples_Click"})
 		{
 			string said = null;
 			Answer(box => said = Said(box));
@@ -315,7 +315,7 @@ public class WindowTests : IDisposable
 				stayed &= form.Visible;
 			}
 		});
-		Call("menuItem12_Click");
+		Call("mnuEnterLicense_Click");
 		Assert.Equal(2, said.Split(new[] {"The license number is not valid"}, StringSplitOptions.None).Length - 1);
 		Assert.True(stayed);
 		Assert.False(global::License.License.CheckLicense());
@@ -324,8 +324,8 @@ public class WindowTests : IDisposable
 	[Fact]
 	public void HelpAndAboutOpen()
 	{
-		Call("menuItem14_Click");
-		Call("menuItem7_Click");
+		Call("mnuShowHelp_Click");
+		Call("mnuAbout_Click");
 		Form help = Application.OpenForms.OfType<Animation.frmHelp>().Single();
 		Form about = Application.OpenForms.OfType<Animation.frmAbout>().Single();
 		Assert.Contains("Play Animation", ((TextBox)Get(help, "txtHelp")).Text);

@@ -48,19 +48,19 @@ namespace Animation
 		private System.Windows.Forms.Label lblFewerDetails;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem2;
-		private System.Windows.Forms.MenuItem menuItem3;
-		private System.Windows.Forms.MenuItem menuItem4;
-		private System.Windows.Forms.MenuItem menuItem5;
-		private System.Windows.Forms.MenuItem menuItem6;
-		private System.Windows.Forms.MenuItem menuItem10;
-		private System.Windows.Forms.MenuItem menuItem11;
-		private System.Windows.Forms.MenuItem menuItem12;
-		private System.Windows.Forms.MenuItem menuItem13;
-		private System.Windows.Forms.MenuItem menuItem14;
-		private System.Windows.Forms.MenuItem menuItem15;
-		private System.Windows.Forms.MenuItem menuItem7;
+		private System.Windows.Forms.MenuItem mnuFile;
+		private System.Windows.Forms.MenuItem mnuOpen;
+		private System.Windows.Forms.MenuItem mnuExit;
+		private System.Windows.Forms.MenuItem mnuPlay;
+		private System.Windows.Forms.MenuItem mnuPlayMovie;
+		private System.Windows.Forms.MenuItem mnuPlayAnimation;
+		private System.Windows.Forms.MenuItem mnuLicense;
+		private System.Windows.Forms.MenuItem mnuBuyLicense;
+		private System.Windows.Forms.MenuItem mnuEnterLicense;
+		private System.Windows.Forms.MenuItem mnuHelp;
+		private System.Windows.Forms.MenuItem mnuShowHelp;
+		private System.Windows.Forms.MenuItem mnuExamples;
+		private System.Windows.Forms.MenuItem mnuAbout;
 
 		private string myLicenseURL = "http://www.vendor.example/products/animation-from-movie/license.html";
 		private string myExamplesURL = "http://www.vendor.example/animation/index.php";
@@ -139,19 +139,19 @@ namespace Animation
 			this.lblFewerDetails = new System.Windows.Forms.Label();
 			this.label1 = new System.Windows.Forms.Label();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
-			this.menuItem6 = new System.Windows.Forms.MenuItem();
-			this.menuItem10 = new System.Windows.Forms.MenuItem();
-			this.menuItem11 = new System.Windows.Forms.MenuItem();
-			this.menuItem12 = new System.Windows.Forms.MenuItem();
-			this.menuItem13 = new System.Windows.Forms.MenuItem();
-			this.menuItem14 = new System.Windows.Forms.MenuItem();
-			this.menuItem15 = new System.Windows.Forms.MenuItem();
-			this.menuItem7 = new System.Windows.Forms.MenuItem();
+			this.mnuFile = new System.Windows.Forms.MenuItem();
+			this.mnuOpen = new System.Windows.Forms.MenuItem();
+			this.mnuExit = new System.Windows.Forms.MenuItem();
+			this.mnuPlay = new System.Windows.Forms.MenuItem();
+			this.mnuPlayMovie = new System.Windows.Forms.MenuItem();
+			this.mnuPlayAnimation = new System.Windows.Forms.MenuItem();
+			this.mnuLicense = new System.Windows.Forms.MenuItem();
+			this.mnuBuyLicense = new System.Windows.Forms.MenuItem();
+			this.mnuEnterLicense = new System.Windows.Forms.MenuItem();
+			this.mnuHelp = new System.Windows.Forms.MenuItem();
+			this.mnuShowHelp = new System.Windows.Forms.MenuItem();
+			this.mnuExamples = new System.Windows.Forms.MenuItem();
+			this.mnuAbout = new System.Windows.Forms.MenuItem();
 			((System.ComponentModel.ISupportInitialize)(this.trbHighThresh)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.trbSigma)).BeginInit();
 			this.SuspendLayout();
@@ -425,97 +425,97 @@ namespace Animation
 			// mainMenu1
 			// 
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					   this.menuItem1,
-																					   this.menuItem4,
-																					   this.menuItem10,
-																					   this.menuItem13});
+																					   this.mnuFile,
+																					   this.mnuPlay,
+																					   this.mnuLicense,
+																					   this.mnuHelp});
 			// 
-			// menuItem1
+			// mnuFile
 			// 
-			this.menuItem1.Index = 0;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					   this.menuItem2,
-																					   this.menuItem3});
-			this.menuItem1.Text = "File";
+			this.mnuFile.Index = 0;
+			this.mnuFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					   this.mnuOpen,
+																					   this.mnuExit});
+			this.mnuFile.Text = "File";
 			// 
-			// menuItem2
+			// mnuOpen
 			// 
-			this.menuItem2.Index = 0;
-			this.menuItem2.Text = "Open";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+			this.mnuOpen.Index = 0;
+			this.mnuOpen.Text = "Open";
+			this.mnuOpen.Click += new System.EventHandler(this.mnuOpen_Click);
 			// 
-			// menuItem3
+			// mnuExit
 			// 
-			this.menuItem3.Index = 1;
-			this.menuItem3.Text = "Exit";
-			this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+			this.mnuExit.Index = 1;
+			this.mnuExit.Text = "Exit";
+			this.mnuExit.Click += new System.EventHandler(this.mnuExit_Click);
 			// 
-			// menuItem4
+			// mnuPlay
 			// 
-			this.menuItem4.Index = 1;
-			this.menuItem4.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					   this.menuItem5,
-																					   this.menuItem6});
-			this.menuItem4.Text = "Play";
+			this.mnuPlay.Index = 1;
+			this.mnuPlay.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					   this.mnuPlayMovie,
+																					   this.mnuPlayAnimation});
+			this.mnuPlay.Text = "Play";
 			// 
-			// menuItem5
+			// mnuPlayMovie
 			// 
-			this.menuItem5.Index = 0;
-			this.menuItem5.Text = "Movie";
-			this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+			this.mnuPlayMovie.Index = 0;
+			this.mnuPlayMovie.Text = "Movie";
+			this.mnuPlayMovie.Click += new System.EventHandler(this.mnuPlayMovie_Click);
 			// 
-			// menuItem6
+			// mnuPlayAnimation
 			// 
-			this.menuItem6.Index = 1;
-			this.menuItem6.Text = "Animation";
-			this.menuItem6.Click += new System.EventHandler(this.menuItem6_Click);
+			this.mnuPlayAnimation.Index = 1;
+			this.mnuPlayAnimation.Text = "Animation";
+			this.mnuPlayAnimation.Click += new System.EventHandler(this.mnuPlayAnimation_Click);
 			// 
-			// menuItem10
+			// mnuLicense
 			// 
-			this.menuItem10.Index = 2;
-			this.menuItem10.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																						this.menuItem11,
-																						this.menuItem12});
-			this.menuItem10.Text = "License";
+			this.mnuLicense.Index = 2;
+			this.mnuLicense.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																						this.mnuBuyLicense,
+																						this.mnuEnterLicense});
+			this.mnuLicense.Text = "License";
 			// 
-			// menuItem11
+			// mnuBuyLicense
 			// 
-			this.menuItem11.Index = 0;
-			this.menuItem11.Text = "Buy License";
-			this.menuItem11.Click += new System.EventHandler(this.menuItem11_Click);
+			this.mnuBuyLicense.Index = 0;
+			this.mnuBuyLicense.Text = "Buy License";
+			this.mnuBuyLicense.Click += new System.EventHandler(this.mnuBuyLicense_Click);
 			// 
-			// menuItem12
+			// mnuEnterLicense
 			// 
-			this.menuItem12.Index = 1;
-			this.menuItem12.Text = "Enter license number";
-			this.menuItem12.Click += new System.EventHandler(this.menuItem12_Click);
+			this.mnuEnterLicense.Index = 1;
+			this.mnuEnterLicense.Text = "Enter license number";
+			this.mnuEnterLicense.Click += new System.EventHandler(this.mnuEnterLicense_Click);
 			// 
-			// menuItem13
+			// mnuHelp
 			// 
-			this.menuItem13.Index = 3;
-			this.menuItem13.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					   this.menuItem14,
-																					   this.menuItem15,
-																					   this.menuItem7});
-			this.menuItem13.Text = "Help";
+			this.mnuHelp.Index = 3;
+			this.mnuHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																					   this.mnuShowHelp,
+																					   this.mnuExamples,
+																					   this.mnuAbout});
+			this.mnuHelp.Text = "Help";
 			// 
-			// menuItem14
+			// mnuShowHelp
 			// 
-			this.menuItem14.Index = 0;
-			this.menuItem14.Text = "Help";
-			this.menuItem14.Click += new System.EventHandler(this.menuItem14_Click);
+			this.mnuShowHelp.Index = 0;
+			this.mnuShowHelp.Text = "Help";
+			this.mnuShowHelp.Click += new System.EventHandler(this.mnuShowHelp_Click);
 			// 
-			// menuItem15
+			// mnuExamples
 			// 
-			this.menuItem15.Index = 1;
-			this.menuItem15.Text = "Examples";
-			this.menuItem15.Click += new System.EventHandler(this.menuItem15_Click);
+			this.mnuExamples.Index = 1;
+			this.mnuExamples.Text = "Examples";
+			this.mnuExamples.Click += new System.EventHandler(this.mnuExamples_Click);
 			// 
-			// menuItem7
+			// mnuAbout
 			// 
-			this.menuItem7.Index = 2;
-			this.menuItem7.Text = "About";
-			this.menuItem7.Click += new System.EventHandler(this.menuItem7_Click);
+			this.mnuAbout.Index = 2;
+			this.mnuAbout.Text = "About";
+			this.mnuAbout.Click += new System.EventHandler(this.mnuAbout_Click);
 			// 
 			// Animation
 			// 
@@ -692,9 +692,9 @@ namespace Animation
 				btnRecordSwf.Enabled = false;
 			}
 			// The File > Open and Play menu items follow their buttons.
-			menuItem2.Enabled = btnOpenFile.Enabled;
-			menuItem5.Enabled = btnPlayMovie.Enabled;
-			menuItem6.Enabled = btnPlayAnimation.Enabled;
+			mnuOpen.Enabled = btnOpenFile.Enabled;
+			mnuPlayMovie.Enabled = btnPlayMovie.Enabled;
+			mnuPlayAnimation.Enabled = btnPlayAnimation.Enabled;
 		}
 
 		private void btnPlayAnimation_Click(object sender, System.EventArgs e)
@@ -840,27 +840,27 @@ namespace Animation
 			SetButtonsState();
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void mnuOpen_Click(object sender, System.EventArgs e)
 		{
 			openFileDialog.ShowDialog();		
 		}
 
-		private void menuItem3_Click(object sender, System.EventArgs e)
+		private void mnuExit_Click(object sender, System.EventArgs e)
 		{
 			this.Close();
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void mnuPlayMovie_Click(object sender, System.EventArgs e)
 		{
 			PlayMovie();
 		}
 
-		private void menuItem6_Click(object sender, System.EventArgs e)
+		private void mnuPlayAnimation_Click(object sender, System.EventArgs e)
 		{
 			PlayAnimation();
 		}
 
-		private void menuItem11_Click(object sender, System.EventArgs e)
+		private void mnuBuyLicense_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
@@ -872,19 +872,19 @@ namespace Animation
 			}
 		}
 
-		private void menuItem12_Click(object sender, System.EventArgs e)
+		private void mnuEnterLicense_Click(object sender, System.EventArgs e)
 		{
 			frmLicense licenseForm = new frmLicense();
 			licenseForm.ShowDialog();
 		}
 
-		private void menuItem14_Click(object sender, System.EventArgs e)
+		private void mnuShowHelp_Click(object sender, System.EventArgs e)
 		{
 			frmHelp helpForm = new frmHelp();
 			helpForm.Show();
 		}
 
-		private void menuItem15_Click(object sender, System.EventArgs e)
+		private void mnuExamples_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
@@ -896,7 +896,7 @@ namespace Animation
 			}
 		}
 
-		private void menuItem7_Click(object sender, System.EventArgs e)
+		private void mnuAbout_Click(object sender, System.EventArgs e)
 		{
 			frmAbout aboutForm = new frmAbout();
 			aboutForm.Show();
