@@ -46,7 +46,7 @@ namespace Animation
 		private System.Windows.Forms.Label lblDarker;
 		private System.Windows.Forms.Label lblLighter;
 		private System.Windows.Forms.Label lblFewerDetails;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblMoreDetails;
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MenuItem mnuFile;
 		private System.Windows.Forms.MenuItem mnuOpen;
@@ -137,7 +137,7 @@ namespace Animation
 			this.lblDarker = new System.Windows.Forms.Label();
 			this.lblLighter = new System.Windows.Forms.Label();
 			this.lblFewerDetails = new System.Windows.Forms.Label();
-			this.label1 = new System.Windows.Forms.Label();
+			this.lblMoreDetails = new System.Windows.Forms.Label();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.mnuFile = new System.Windows.Forms.MenuItem();
 			this.mnuOpen = new System.Windows.Forms.MenuItem();
@@ -414,13 +414,13 @@ namespace Animation
 			this.lblFewerDetails.TabIndex = 31;
 			this.lblFewerDetails.Text = "Fewer Details";
 			// 
-			// label1
+			// lblMoreDetails
 			// 
-			this.label1.Location = new System.Drawing.Point(560, 208);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(40, 24);
-			this.label1.TabIndex = 32;
-			this.label1.Text = "More Details";
+			this.lblMoreDetails.Location = new System.Drawing.Point(560, 208);
+			this.lblMoreDetails.Name = "lblMoreDetails";
+			this.lblMoreDetails.Size = new System.Drawing.Size(40, 24);
+			this.lblMoreDetails.TabIndex = 32;
+			this.lblMoreDetails.Text = "More Details";
 			// 
 			// mainMenu1
 			// 
@@ -522,7 +522,7 @@ namespace Animation
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(792, 566);
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
-																		  this.label1,
+																		  this.lblMoreDetails,
 																		  this.lblFewerDetails,
 																		  this.lblLighter,
 																		  this.lblDarker,
