@@ -131,7 +131,7 @@ namespace Video
 				Fourcc("strh"), 56, Fourcc("vids"), stream.Compression, 0, 0, 0, scale, rate, 0, frames, largest,
 				-1, 0, 0, stream.Width | (stream.Height << 16),
 				Fourcc("strf"), 40, 40, stream.Width, stream.Height, 1 | (bits << 16), stream.Compression,
-				((stream.Width * bits / 8 + 3) & ~3) * stream.Height, 0, 0, 0, 0,
+				stream.RowSize(bits) * stream.Height, 0, 0, 0, 0,
 				Fourcc("LIST"), moviEnd - MoviStart, Fourcc("movi")};
 			file.Position = 0;
 			Write(headers);
@@ -259,7 +259,7 @@ namespace Video
 				data = jpeg.ToArray();
 			} else
 			{
-				data = new byte[((Width * Image.GetPixelFormatSize(Format) / 8 + 3) & ~3) * Height];
+				data = new byte[RowSize(Image.GetPixelFormatSize(Format)) * Height];
 				CopyRows(bitmap, data, ImageLockMode.ReadOnly);
 			}
 			file.WriteFrame(data);
@@ -272,15 +272,23 @@ namespace Video
 		private void CopyRows(Bitmap bitmap, byte[] data, ImageLockMode mode)
 		{
 			BitmapData bits = bitmap.LockBits(new Rectangle(0, 0, Width, Height), mode, Format);
-			int rowSize = Width * Image.GetPixelFormatSize(Format) / 8;
+			int pixelBits = Image.GetPixelFormatSize(Format), rowSize = Width * pixelBits / 8, paddedRow = RowSize(pixelBits);
 			for(int y = 0; y < Height; y++)
 			{
 				IntPtr line = (IntPtr)((long)bits.Scan0 + (long)y * bits.Stride);
-				int offset = (BottomUp ? Height - 1 - y : y) * ((rowSize + 3) & ~3);
+				int offset = (BottomUp ? Height - 1 - y : y) * paddedRow;
 				if(mode == ImageLockMode.WriteOnly) Marshal.Copy(data, offset, line, rowSize);
 				else Marshal.Copy(line, data, offset, rowSize);
 			}
 			bitmap.UnlockBits(bits);
+		}
+
+		/// <summary>
+		/// The bytes of one uncompressed row of bits-per-pixel pixels, padded to four bytes.
+		/// </summary>
+		internal int RowSize(int bits)
+		{
+			return (Width * bits / 8 + 3) & ~3;
 		}
 
 		public void Close()
