@@ -12,12 +12,9 @@ public class PartsTests
 	// White, with a square of grey level `grey` from 10 to 29 each way.
 	static Bitmap Square(int grey)
 	{
-		Bitmap bitmap = new Bitmap(40, 40, PixelFormat.Format24bppRgb);
+		Bitmap bitmap = Filled(Color.White);
 		using(Graphics graphics = Graphics.FromImage(bitmap))
-		{
-			graphics.Clear(Color.White);
 			graphics.FillRectangle(new SolidBrush(Color.FromArgb(grey, grey, grey)), 10, 10, 20, 20);
-		}
 		return bitmap;
 	}
 
